@@ -17,20 +17,20 @@ internal static class Hooks
     /// Places hooks on a method, found by name, and logs whether it worked.
     /// </summary>
     /// <param name="parameters">Which overload to hook, when the name is shared.</param>
-    /// <param name="consequence">
+    /// <param name="cause">
     /// What goes wrong without these hooks, said the way the log says the rest of it.
     /// </param>
-    /// <param name="finalizer">The finalizer to place, if any.</param>
+    /// <param name="restore">The finalizer to place, if any: it runs however the hooked call ends.</param>
     public static void Patch(
         Harmony harmony,
         Type target,
         string method,
         Type patches,
         string? prefix,
-        string? postfix,
-        string consequence,
+        string? postfix = null,
+        string cause = "",
         Type[]? parameters = null,
-        string? finalizer = null)
+        string? restore = null)
     {
         try
         {
@@ -42,7 +42,7 @@ internal static class Hooks
             harmony.Patch(original,
                 prefix: prefix is null ? null : new HarmonyMethod(patches, prefix),
                 postfix: postfix is null ? null : new HarmonyMethod(patches, postfix),
-                finalizer: finalizer is null ? null : new HarmonyMethod(patches, finalizer));
+                finalizer: restore is null ? null : new HarmonyMethod(patches, restore));
 
             Log($"hooked {target.Name}.{method}");
         }
@@ -50,7 +50,7 @@ internal static class Hooks
         {
             // Example: "could not hook ExploreManager.Update, time and running exposure keep the
             // game's rate: " followed by the exception message.
-            Log($"{"could not hook"} {target.Name}.{method}, {consequence}: {ex.Message}");
+            Log($"{"could not hook"} {target.Name}.{method}, {cause}: {ex.Message}");
         }
     }
 }

@@ -7,6 +7,8 @@
  */
 namespace Exposure.Core;
 
+public enum ExposurePreset { Custom, Vanilla, Relaxed, Tourist, Hardcore }
+
 public sealed record ExposureChoices(
     string Preset,
     double TimeSlowdown,

@@ -5,6 +5,8 @@
  */
 namespace Exposure.Core;
 
+public enum ExposureSource { Time, Running, Search, Loot, Door, Event, Drop, Other }
+
 public static class ExposureSources
 {
 	public static ExposureSource ForEffect(int effectId)

@@ -84,7 +84,9 @@ public sealed class TripTally
     }
 }
 
-public readonly record struct SummaryWait(float EndedAt, float? HomeSince);
+public enum DeliveryAction { None, Show, GiveUp }
+
+public readonly record struct SummaryWait(float EndedAt, float? HomeSince = null);
 
 public readonly record struct DeliveryStep(SummaryWait? Wait, DeliveryAction Action);
 

@@ -10,6 +10,8 @@ using System.Globalization;
 
 namespace Exposure.Core;
 
+public enum PauseOutcome { NotDue, Pauses, AlreadyPaused, TripEnding, NeedsTimeControl, NeedsTimeControlOnExpeditions }
+
 /// <summary>
 /// What the mod does when the exposure bar hit a percentage, as opposed to how it
 /// reads the bar.

@@ -181,7 +181,8 @@ public static class TripTallyText
         [
             (tally.Of(ExposureSource.Time), isChinese ? "时间" : "Time"),
             (tally.Of(ExposureSource.Running), isChinese ? "跑步" : "Running"),
-            (tally.Of(ExposureSource.Search) + tally.Of(ExposureSource.Loot) + tally.Of(ExposureSource.Door),
+            (tally.Of(ExposureSource.Search) + tally.Of(ExposureSource.Loot) + tally.Of(ExposureSource.Door)
+                + tally.Of(ExposureSource.Drop),
                 isChinese ? "翻找、拾取和开门" : "Searching, looting and doors"),
             (tally.Of(ExposureSource.Event), isChinese ? "事件" : "Events"),
             (tally.Of(ExposureSource.Other), isChinese ? "其他" : "Other")

@@ -50,8 +50,8 @@ public class ExpeditionTests
     [Fact]
     public void Leaving_and_quitting_each_end_the_trip_once()
     {
-        var output = HostRun.Play("", "explore 1002", "wait 1", "leave", "quit", "home", "wait 4",
-            "explore 1002", "wait 1", "quit", "quit", "home", "wait 4");
+        var output = HostRun.Play("", "explore 1002", "wait 1", "leave", "quit", "home", "wait 5",
+            "explore 1002", "wait 1", "quit", "quit", "home", "wait 5");
 
         Assert.Equal(2, HostRun.Count(output, HostRun.EmptyState));
         Assert.Equal(2, HostRun.Count(output, "trip summary: exposure time 0.5,"));

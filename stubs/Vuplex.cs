@@ -27,7 +27,6 @@ namespace Vuplex.WebView
             Console.WriteLine(javaScript.Length > LongScript || firstLine.Length < javaScript.Length
                 ? $"[webview] {firstLine} ... ({javaScript.Length} chars)"
                 : $"[webview] {javaScript}");
-            callback?.Invoke("");
         }
     }
 }

@@ -34,7 +34,7 @@ var exposure = IL2CPPChainloader.Instance.Load(typeof(Exposure.Plugin));
 
 // The game as it stands at home on day 1, its UI loaded.
 var world = BaseSingleton<BattleLogicWorld>.Instance;
-var ui = BaseSingleton<ReduxUISystem>.Instance;
+_ = BaseSingleton<ReduxUISystem>.Instance;
 var config = BaseSingleton<ConfigManager>.Instance;
 ExploreManager? manager = null;
 

@@ -84,12 +84,14 @@ internal static class TripSummary
             return;
         }
 
+        var action = DeliveryAction.None;
         try
         {
             // The step's Wait replaces the stored one, so what Next returns decides whether later
             // checks do anything.
             var step = TripTallyDelivery.Next(wait, now, IsHomeReady());
             _wait = step.Wait;
+            action = step.Action;
             Carry(step.Action);
         }
         catch (Exception ex)
@@ -99,8 +101,11 @@ internal static class TripSummary
             ReportOnce($"could not show the trip summary, logged once: {ex.Message}");
 
             // The log is promised regardless of whether the notice could be shown, so
-            // the trip is written before the delivery gives up.
-            _log(TripTallyText.LogLine(Tally, _loot));
+            // the trip is written before the delivery gives up, unless Show wrote it already.
+            if (action != DeliveryAction.Show)
+            {
+                _log(TripTallyText.LogLine(Tally, _loot));
+            }
         }
     }
 

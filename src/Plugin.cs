@@ -24,7 +24,7 @@ namespace Exposure;
 /// stated minimum before this plugin loads.
 /// </summary>
 [BepInPlugin(Guid, "Exposure", Version)]
-[BepInDependency("com.dev.survivallog.exiledtoolkit", ">=0.11.0")]
+[BepInDependency(OptionalLive.ToolkitGuid, OptionalLive.ToolkitVersion)]
 public sealed class Plugin : BasePlugin
 {
     /// <summary>

@@ -3,6 +3,7 @@
  * was hooked or why it was not. The caller's consequence text is included, so the log explains
  * what a missing hook leaves undone.
  */
+using Exposure.Core;
 using HarmonyLib;
 
 namespace Exposure.Adapters;
@@ -50,7 +51,7 @@ internal static class Hooks
         {
             // Example: "could not hook ExploreManager.Update, time and running exposure keep the
             // game's rate: " followed by the exception message.
-            Log($"{"could not hook"} {target.Name}.{method}, {cause}: {ex.Message}");
+            Log($"{HookFailure.Prefix} {target.Name}.{method}, {cause}: {ex.Message}");
         }
     }
 }

@@ -133,7 +133,7 @@ internal static partial class ExposurePatch
         // EndTrip(null) may raise TripEnded for the previous trip but flushes nothing, as there is
         // no manager to measure. The pending frame and one-off are dropped just below instead.
         Trip.Reset();
-        _tripManager = ((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)manager).Pointer;
+        _tripManager = manager.Pointer;
         _place = null;
         _danger = 1;
         _frame = null;

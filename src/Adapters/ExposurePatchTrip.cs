@@ -3,7 +3,6 @@
  * begins new accounting, and a trip that has not begun starts with its place and danger read once.
  */
 using GameCore.HotUpdate.Battle.Logic;
-using Il2CppInterop.Runtime.InteropTypes;
 
 namespace Exposure.Adapters;
 
@@ -13,7 +12,7 @@ internal static partial class ExposurePatch
     private static void StartTripIfNew(ExploreManager manager)
     {
         // A manager Initialize's hook did not hand over is only noticed here.
-        if (((Il2CppObjectBase)manager).Pointer != _tripManager)
+        if (manager.Pointer != _tripManager)
         {
             UseManager(manager);
         }

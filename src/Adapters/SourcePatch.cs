@@ -129,11 +129,11 @@ internal static class SourcePatch
         var config = children[key];
         // TryCast gives null for an object of another type, and the pattern also rejects a null
         // Config; both cases return null.
-        if (config?.TryCast<EffectConfigArgs>() is not { Config: { } hand })
+        if (config?.TryCast<EffectConfigArgs>() is not { Config: { } effect })
         {
             return null;
         }
 
-        return hand._ID_k__BackingField;
+        return effect._ID_k__BackingField;
     }
 }

@@ -15,6 +15,7 @@ using Vuplex.WebView;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// The numbers under the exposure bar: the feed says "now", this puts it on the game's web UI.
 ///
 /// <para>

@@ -11,6 +11,7 @@ using BepInEx.Logging;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// Applies each saved setting the moment its value changes, through the Toolkit's
 /// <c>LiveSettings</c> when the Toolkit is installed, and once at start when it is not.
 ///

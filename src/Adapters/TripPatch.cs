@@ -9,6 +9,7 @@ using HarmonyLib;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// Reports when an expedition starts and when it ends.
 ///
 /// <para>

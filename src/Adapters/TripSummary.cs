@@ -16,6 +16,7 @@ using UnityEngine;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// Watches one expedition, writes a summary of it to the log once home, and shows a
 /// notice too when the trip summary option is on, all without changing the game.
 ///
@@ -52,6 +53,7 @@ internal static class TripSummary
     private static SummaryWait? _wait;
     private static bool _hasReportedFailure;
 
+    /// <summary>
     /// Watches the expeditions and supplies what the summary adds.
     ///
     /// <para>

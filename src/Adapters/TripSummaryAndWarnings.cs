@@ -6,6 +6,7 @@ using HarmonyLib;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// Starts the exposure warnings and the trip summary, the two things that happen on
 /// an expedition rather than around one, and binds their options.
 /// </summary>

@@ -12,6 +12,7 @@ using HarmonyLib;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// Reads what an expedition brought home, at the moment the game saves it.
 ///
 /// <para>
@@ -30,6 +31,7 @@ internal static class TripSummaryLoot
     private static Action<string> _log = _ => { };
     private static bool _hasReportedFailure;
 
+    /// <summary>
     /// Patches the game itself. A postfix-only patch: the game's method is not
     /// changed, and nothing else of the mod changes if this cannot be patched (the
     /// trip summary then leaves out what the trip brought home).
@@ -75,6 +77,7 @@ internal static class TripSummaryLoot
         }
     }
 
+    /// <summary>
     /// The trip's new stacks, each as its count and its unit price from the item
     /// config the game holds (0 when that is not known). Null when there is no reward
     /// save; nothing when there is no list of new stacks.

@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// The tick that shows the trip summary once home, on the plugin's own object so it
 /// survives the scene changes between the expedition and home.
 ///

@@ -9,6 +9,7 @@ using Exposure.Core;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// The warning and trip summary options, applied whenever one of them changes.
 /// </summary>
 internal static class WarningOptions

@@ -10,6 +10,7 @@ using GameCore.HotUpdate.Battle.Logic;
 
 namespace Exposure.Adapters;
 
+/// <summary>
 /// Warns once per trip when exposure first reaches each chosen percent of the bar:
 /// a log line always, and a notice, the game's alarm and a pause as the options say.
 /// </summary>
